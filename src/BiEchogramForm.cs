@@ -6,13 +6,10 @@ using System.Diagnostics;  //Debug
 using Lornevia.CommonAndInterfaces;  //ErrorLogger
 using Lornevia.CommonAndInterfaces.Utility;
 using Lornevia.CommonAndInterfaces.Interop.MmiManagement;
-using Lornevia.CommonAndInterfaces.Interop.ObjectInterfaces;
-using Lornevia.CommonAndInterfaces.Interop.PersistStorageInterfaces;
 using Lornevia.CommonAndInterfaces.Interop.ComponentManagement;
 using Lornevia.CommonAndInterfaces.Interop.Parameter2;
 using Lornevia.CommonAndInterfaces.Interop.BaseView;
 using Lornevia.CommonAndInterfaces.Interop.ScreenManagement;
-using Lornevia.CommonAndInterfaces.Interop.Region;
 using Lornevia.CommonAndInterfaces.Interop.HelpManagement;
 using Lornevia.CommonAndInterfaces.Interop.EKDefinitions;
 using Lornevia.CommonAndInterfaces.Interop.RemoteCommandManagement;
@@ -946,7 +943,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
     }
 
     // Yet two sinks to log errors for the form
-    public class BiErrorSink
+    public class ErrorSink
     {
         /// <summary>
         /// Each reported error is shown in its own message box.

@@ -2,6 +2,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
 {
 	using System;
 	using System.Collections;
+	using System.Linq;
 	using System.Drawing;
 	using System.Windows.Forms;
 	using System.Runtime.InteropServices;
@@ -9,7 +10,6 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
 	using Lornevia.CommonAndInterfaces.Interop.Object;
 	using Lornevia.CommonAndInterfaces.Interop.SurveyManagement;
 	using Lornevia.CommonAndInterfaces.Interop.StatusMessageManagement;
-	using Lornevia.CommonAndInterfaces.Interop.ParameterInterfacesLib;
 	using Lornevia.CommonAndInterfaces.Interop.StructuredParameterStorage;
 	using Lornevia.CommonAndInterfaces.Interop.PersistState;
 	using Lornevia.CommonAndInterfaces.Utility;
@@ -485,6 +485,47 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
         private void TerminateParameters()
         {
             paramSet.Terminate();
+        }
+
+        /// <summary>
+        /// Lists the survey's species in their stored order, those that the order does not name
+        /// after those that it does.
+        /// </summary>
+        private void Initialize()
+        {
+            speciesAssignments.Clear();
+            if (surveyManager == null)
+                return;
+
+            Hashtable rows = new Hashtable();
+            if (surveyManager.SpeciesSortOrder != null)
+            {
+                foreach (string pair in surveyManager.SpeciesSortOrder.Split(';'))
+                {
+                    string[] codeRow = pair.Split(',');
+                    rows[int.Parse(codeRow[0])] = int.Parse(codeRow[1]);
+                }
+            }
+            ArrayList infos = new ArrayList();
+            foreach (ISpecies species in surveyManager.Species)
+            {
+                int sortOrder = rows.ContainsKey(species.SpeciesCode) ? (int)rows[species.SpeciesCode] : int.MaxValue;
+                infos.Add(new SpeciesAssignmentInfo(species, this, species.Purpose, sortOrder));
+            }
+            speciesAssignments.AddRange(infos.Cast<SpeciesAssignmentInfo>().OrderBy(info => info.SortOrder).ToArray());
+            foreach (SpeciesAssignmentInfo info in speciesAssignments)
+            {
+                info.Item = glacialList1.Items.Add(info.CommonName);
+            }
+        }
+
+        /// <summary>
+        /// Stores the order that GenerateSortOrder built, for the next Initialize to read.
+        /// </summary>
+        private void PersistSortOrder(string sortOrder)
+        {
+            if (surveyManager != null)
+                surveyManager.SpeciesSortOrder = sortOrder;
         }
 
         private string GenerateSortOrder()

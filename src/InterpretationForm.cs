@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Collections;
+using System.Linq;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
@@ -409,6 +410,42 @@ namespace Lornevia.EchoSounderViews.SounderViewForms {
             // text.
             CommonAndInterfaces.Utility.Logging.MsgLog.LogDebugMessage("InterpretationForm::Start - Unexpected exception, " + e.Message);
             throw new COMException("InterpretationForm::Start - Unexpected exception");
+         }
+      }
+
+      /// <summary>
+      /// Lists the survey's species in their stored order, those that the order does not name
+      /// after those that it does.
+      /// </summary>
+      private void Initialize() {
+         speciesAssignments.Clear();
+         if (surveyManager == null) {
+            return;
+         }
+         Hashtable rows = new Hashtable();
+         if (surveyManager.SpeciesSortOrder != null) {
+            foreach (string pair in surveyManager.SpeciesSortOrder.Split(';')) {
+               string[] codeRow = pair.Split(',');
+               rows[int.Parse(codeRow[0])] = int.Parse(codeRow[1]);
+            }
+         }
+         ArrayList infos = new ArrayList();
+         foreach (CommonAndInterfaces.Interop.SurveyManagement.ISpecies species in surveyManager.Species) {
+            int sortOrder = rows.ContainsKey(species.SpeciesCode) ? (int)rows[species.SpeciesCode] : int.MaxValue;
+            infos.Add(new SpeciesAssignmentInfo(species, this, species.Purpose, sortOrder));
+         }
+         speciesAssignments.AddRange(infos.Cast<SpeciesAssignmentInfo>().OrderBy(s => s.SortOrder).ToArray());
+         foreach (SpeciesAssignmentInfo s in speciesAssignments) {
+            s.Item = glacialList1.Items.Add(s.CommonName);
+         }
+      }
+
+      /// <summary>
+      /// Stores the order that GenerateSortOrder built, for the next Initialize to read.
+      /// </summary>
+      private void PersistSortOrder(string sortOrder) {
+         if (surveyManager != null) {
+            surveyManager.SpeciesSortOrder = sortOrder;
          }
       }
 
