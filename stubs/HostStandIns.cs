@@ -194,6 +194,7 @@ namespace Lornevia.EchoSounderViews.HostStandIns
         public uint LastPing = 100;
         public double StartNmi;
         public double StopNmi = 1;
+        public readonly List<uint> ExtensionAxes = new List<uint>();
 
         public Region(double totalSa)
         {
@@ -213,6 +214,7 @@ namespace Lornevia.EchoSounderViews.HostStandIns
 
         public void GetExtension(uint axis, ref object start, ref object stop, ref double startValue, ref double stopValue)
         {
+            ExtensionAxes.Add(axis);
             switch (axis)
             {
                 case 0:

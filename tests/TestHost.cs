@@ -8,6 +8,8 @@ using Lornevia.CommonAndInterfaces.Interop.MmiManagement;
 using Lornevia.EchoSounderViews.HostStandIns;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>The host's stand-ins as the example program joins them, and a user's hands.</summary>
 class TestHost
 {
