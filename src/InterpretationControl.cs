@@ -506,13 +506,10 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                     rows[int.Parse(codeRow[0])] = int.Parse(codeRow[1]);
                 }
             }
-            ArrayList infos = new ArrayList();
-            foreach (ISpecies species in surveyManager.Species)
-            {
-                int sortOrder = rows.ContainsKey(species.SpeciesCode) ? (int)rows[species.SpeciesCode] : int.MaxValue;
-                infos.Add(new SpeciesAssignmentInfo(species, this, species.Purpose, sortOrder));
-            }
-            speciesAssignments.AddRange(infos.Cast<SpeciesAssignmentInfo>().OrderBy(info => info.SortOrder).ToArray());
+            speciesAssignments.AddRange(surveyManager.Species
+                .Select(species => new SpeciesAssignmentInfo(species, this, species.Purpose,
+                    rows.ContainsKey(species.SpeciesCode) ? (int)rows[species.SpeciesCode] : int.MaxValue))
+                .OrderBy(info => info.SortOrder).ToArray());
             foreach (SpeciesAssignmentInfo info in speciesAssignments)
             {
                 info.Item = glacialList1.Items.Add(info.CommonName);

@@ -429,12 +429,10 @@ namespace Lornevia.EchoSounderViews.SounderViewForms {
                rows[int.Parse(codeRow[0])] = int.Parse(codeRow[1]);
             }
          }
-         ArrayList infos = new ArrayList();
-         foreach (CommonAndInterfaces.Interop.SurveyManagement.ISpecies species in surveyManager.Species) {
-            int sortOrder = rows.ContainsKey(species.SpeciesCode) ? (int)rows[species.SpeciesCode] : int.MaxValue;
-            infos.Add(new SpeciesAssignmentInfo(species, this, species.Purpose, sortOrder));
-         }
-         speciesAssignments.AddRange(infos.Cast<SpeciesAssignmentInfo>().OrderBy(s => s.SortOrder).ToArray());
+         speciesAssignments.AddRange(surveyManager.Species
+            .Select(species => new SpeciesAssignmentInfo(species, this, species.Purpose,
+               rows.ContainsKey(species.SpeciesCode) ? (int)rows[species.SpeciesCode] : int.MaxValue))
+            .OrderBy(s => s.SortOrder).ToArray());
          foreach (SpeciesAssignmentInfo s in speciesAssignments) {
             s.Item = glacialList1.Items.Add(s.CommonName);
          }

@@ -158,17 +158,17 @@ namespace Lornevia.EchoSounderViews.HostStandIns
     public class RegionManager : IRegionManager, IParameterProvider
     {
         private readonly ParameterStore store;
-        public object SelectedRegion;
+        private readonly object selectedRegion;
 
         public RegionManager(ParameterStore store, object selectedRegion)
         {
             this.store = store;
-            SelectedRegion = selectedRegion;
+            this.selectedRegion = selectedRegion;
         }
 
         public void GetSelectedRegion(ref object region)
         {
-            region = SelectedRegion;
+            region = selectedRegion;
         }
 
         public object GetParameter(string name)
