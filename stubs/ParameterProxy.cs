@@ -47,7 +47,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
             return this;
         }
 
-        internal void OnServerChange(string name, string attribute, object value, ChangeType changeType)
+        internal void OnServerChange(string attribute, object value, ChangeType changeType)
         {
             if (attribute == null)
             {
@@ -120,7 +120,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
             foreach (ParameterProxy proxy in proxies)
             {
                 ParameterProxy p = proxy;
-                ParameterChangedHandler handler = (name, attribute, value) => p.OnServerChange(name, attribute, value, ParameterProxy.ChangeType.CHANGE);
+                ParameterChangedHandler handler = (name, attribute, value) => p.OnServerChange(attribute, value, ParameterProxy.ChangeType.CHANGE);
                 subscriptions[FullName(p)] = handler;
                 server.Subscribe(FullName(p), handler);
             }
@@ -134,7 +134,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
             {
                 object value = server.GetValue(FullName(proxy));
                 if (value != null)
-                    proxy.OnServerChange(FullName(proxy), null, value, ParameterProxy.ChangeType.INITIAL_CHANGE);
+                    proxy.OnServerChange(null, value, ParameterProxy.ChangeType.INITIAL_CHANGE);
             }
         }
 
