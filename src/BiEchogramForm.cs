@@ -531,9 +531,9 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                         if (obj is Int32)
                         {
                             decimal p1 = Convert.ToDecimal(initTicksPing = (Int32)obj);
-                            // The upper bound is exclusive, so a stored value equal to Maximum
-                            // (10000 from the designer) also falls back to 100.
-                            if (p1 >= numericUpDownTicksPing.Minimum && p1 < numericUpDownTicksPing.Maximum)
+                            // A stored value outside Minimum..Maximum (10000 from the designer)
+                            // falls back to 100.
+                            if (p1 >= numericUpDownTicksPing.Minimum && p1 <= numericUpDownTicksPing.Maximum)
                             {
                                 numericUpDownTicksPing.Value = p1;
                             }
@@ -556,7 +556,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                         if (obj is Int32)
                         {
                             decimal p2 = Convert.ToDecimal((Int32)obj);
-                            if (p2 >= numericUpDownTicksTime.Minimum && p2 < numericUpDownTicksTime.Maximum)
+                            if (p2 >= numericUpDownTicksTime.Minimum && p2 <= numericUpDownTicksTime.Maximum)
                             {
                                 numericUpDownTicksTime.Value = p2;
                             }
@@ -580,7 +580,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                             // or a magnitude beyond decimal's range, which ends the whole load in
                             // the catch.
                             decimal p3 = Convert.ToDecimal((double)obj);
-                            if (p3 >= numericUpDownTicksDistance.Minimum && p3 < numericUpDownTicksDistance.Maximum)
+                            if (p3 >= numericUpDownTicksDistance.Minimum && p3 <= numericUpDownTicksDistance.Maximum)
                             {
                                 numericUpDownTicksDistance.Value = Convert.ToDecimal(p3);
                             }
@@ -602,9 +602,8 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                         {
                             decimal p3 = Convert.ToDecimal((double)obj);
                             // The designer sets this control to 0.1 through 20.1 in steps of 0.1.
-                            // The upper bound is exclusive here, so a stored 20.1 also falls back
-                            // to 5.
-                            if (p3 >= numericUpDownDistance.Minimum && p3 < numericUpDownDistance.Maximum)
+                            // A stored value outside that range falls back to 5.
+                            if (p3 >= numericUpDownDistance.Minimum && p3 <= numericUpDownDistance.Maximum)
                             {
                                 numericUpDownDistance.Value = Convert.ToDecimal(p3);
                             }
@@ -856,7 +855,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
             numericUpDownTicksTime.Enabled = true;
             numericUpDownTicksDistance.Enabled = false;
           }
-          currentTickstype = enumTickstype.enumTickstype_DISTANCETICK;
+          currentTickstype = enumTickstype.enumTickstype_TIMETICK;
 
           //Enable save bottom
           buttonApply.Enabled = true;

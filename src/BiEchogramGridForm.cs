@@ -375,9 +375,13 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
 
         private void BiEchogramGridForm_Closing(object sender, CancelEventArgs e)
         {
-            // The handler touches buttonApply, so it is detached before the set is terminated.
-            paramSet.StateChanged -= new ParameterProxySet.StateChangeEventHandler(ParameterSetStateChanged);
-            paramSet.Terminate();
+            // The set is null when Initialize failed before creating it.
+            if (paramSet != null)
+            {
+                // The handler touches buttonApply, so it is detached before the set is terminated.
+                paramSet.StateChanged -= new ParameterProxySet.StateChangeEventHandler(ParameterSetStateChanged);
+                paramSet.Terminate();
+            }
         }
 
         private void buttonApply_Click(object sender, EventArgs e)
@@ -501,32 +505,14 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
             uint setting = (uint)gridSetting.GetValue();
 
             // Surface
-            if ((setting & 1u) != 0)
-            {
-                checkSurfGrid.Checked = true;
-            }
-            if ((setting & 2u) != 0)
-            {
-                checkSurfaceHorizontal.Checked = true;
-            }
-            if ((setting & 16u) != 0)
-            {
-                checkSurfValues.Checked = true;
-            }
+            checkSurfGrid.Checked = ((setting & 1u) != 0);
+            checkSurfaceHorizontal.Checked = ((setting & 2u) != 0);
+            checkSurfValues.Checked = ((setting & 16u) != 0);
 
             // Bottom
-            if ((setting & 256u) != 0)
-            {
-                checkBottomGrid.Checked = true;
-            }
-            if ((setting & 512u) != 0)
-            {
-                checkBottomHorizontal.Checked = true;
-            }
-            if ((setting & 4096u) != 0)
-            {
-                checkBotValues.Checked = true;
-            }
+            checkBottomGrid.Checked = ((setting & 256u) != 0);
+            checkBottomHorizontal.Checked = ((setting & 512u) != 0);
+            checkBotValues.Checked = ((setting & 4096u) != 0);
             checkRegionSurf.Checked = ((setting & 65536u) != 0);
             checkRegionBott.Checked =((setting & 1048576u) != 0);
             // Setting the checkboxes above fires checGrid_CheckedChanged, which enables Apply, so

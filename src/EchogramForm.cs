@@ -809,11 +809,10 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                             if (status >= 0 && pa is int)
                             {
                                 Decimal theValue = System.Convert.ToDecimal(initTicksPing = (int)pa);
-                                // The upper bound test is strict, so a value equal to Maximum
-                                // (10000) is replaced by 100, as is any value out of range. The
+                                // A value outside Minimum..Maximum (10000) is replaced by 100. The
                                 // fallback must itself lie within the control's range, or the
                                 // Value setter throws.
-                                if (theValue >= numericUpDownTicksPing.Minimum && theValue < numericUpDownTicksPing.Maximum)
+                                if (theValue >= numericUpDownTicksPing.Minimum && theValue <= numericUpDownTicksPing.Maximum)
                                 {
                                     numericUpDownTicksPing.Value = theValue;
                                 }
@@ -834,9 +833,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                             if (status >= 0 && pa is int)
                             {
                                 Decimal theValue = System.Convert.ToDecimal((int)pa);
-                                // This uses the same strict test as the ping count, so 3600 itself
-                                // falls back to 10.
-                                if (theValue >= numericUpDownTicksTime.Minimum && theValue < numericUpDownTicksTime.Maximum)
+                                if (theValue >= numericUpDownTicksTime.Minimum && theValue <= numericUpDownTicksTime.Maximum)
                                 {
                                     numericUpDownTicksTime.Value = theValue;
                                 }
@@ -859,7 +856,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                                 // catch. The distance box shows one decimal place and steps by
                                 // 0.1, since scale 1 sits in bits 16 to 23 of its Increment.
                                 Decimal theValue = System.Convert.ToDecimal((double)pa);
-                                if (theValue >= numericUpDownTicksDistance.Minimum && theValue < numericUpDownTicksDistance.Maximum)
+                                if (theValue >= numericUpDownTicksDistance.Minimum && theValue <= numericUpDownTicksDistance.Maximum)
                                 {
                                     numericUpDownTicksDistance.Value = System.Convert.ToDecimal(theValue);
                                 }

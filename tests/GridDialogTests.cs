@@ -75,6 +75,14 @@ public class GridDialogTests
     }
 
     [Fact]
+    public void ClosingAfterAFailedLoadDoesNotThrow()
+    {
+        TestHost host = new TestHost("Local/CalculationManager/GridSetting", 4097);
+        Run(Open(host), f => Click(f, "Cancel"));
+        Assert.Equal(4097, host.Store.Values["Local/CalculationManager/GridSetting"]);
+    }
+
+    [Fact]
     public void HelpAsksTheHelpManagerForItsTopic()
     {
         TestHost host = new TestHost("LineIntegrationDisplay", 0);

@@ -240,13 +240,29 @@ public class SettingsDialogTests
     [InlineData("BiEchogramForm")]
     public void OutOfRangeValuesFallBack(string dialog)
     {
-        TestHost host = EchogramSettings("TickPingNumber", 10000, "TickTimeNumber", 5000, "TickDistanceNumber", 100.0, "DistanceSpan", 20.1);
+        TestHost host = EchogramSettings("TickPingNumber", 10001, "TickTimeNumber", 5000, "TickDistanceNumber", 100.5, "DistanceSpan", 20.2);
         Run(Open(dialog, host, host.Store), f =>
         {
             Assert.Equal(new[] { 100m, 10m, 10m }, new[] { "Ping", "Time", "Distance" }.Select(t => Find<NumericUpDown>(f, "numericUpDownTicks" + t).Value));
             if (dialog == "BiEchogramForm")
                 Assert.Equal(5m, Find<NumericUpDown>(f, "numericUpDownDistance").Value);
         });
+    }
+
+    [Theory]
+    [InlineData("EchogramForm", 3600)]
+    [InlineData("BiEchogramForm", 1000)]
+    public void ValuesAtTheMaximumAreKept(string dialog, int timeMaximum)
+    {
+        TestHost host = EchogramSettings("TickPingNumber", 10000, "TickTimeNumber", timeMaximum, "TickDistanceNumber", 100.0, "DistanceSpan", 20.1);
+        Run(Open(dialog, host, host.Store), f =>
+        {
+            Assert.Equal(new[] { 10000m, timeMaximum, 100m }, new[] { "Ping", "Time", "Distance" }.Select(t => Find<NumericUpDown>(f, "numericUpDownTicks" + t).Value));
+            Click(f, "OK");
+        });
+        Assert.Equal(new object[] { 10000, timeMaximum, 100.0 }, new[] { "TickPingNumber", "TickTimeNumber", "TickDistanceNumber" }.Select(n => Stored(host, n)));
+        if (dialog == "BiEchogramForm")
+            Assert.Equal(20.1, Stored(host, "DistanceSpan"));
     }
 
     [Theory]
