@@ -446,14 +446,14 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                 if(integrator != null && baseView != null && world2EViewPP != null && world2EViewPP != null)
                 { 
                     object obj = null;
-                    int fehler = -20;
+                    int status = -20;
 
                     //Vertical scale
                     //-----------------------------------------------------------
-                    world2EViewPP.GetParameter_r("VerticalScale", ref obj, ref fehler);
-                    // A read is used only when fehler comes back non-negative. obj is reset to
+                    world2EViewPP.GetParameter_r("VerticalScale", ref obj, ref status);
+                    // A read is used only when status comes back non-negative. obj is reset to
                     // null before each following read.
-                    if (fehler >= 0)
+                    if (status >= 0)
                     {
                         if (obj is Int32)
                         {
@@ -489,8 +489,8 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                     //Tick status
                     //-----------------------------------------------------------
                     obj = null;
-                    world2EViewPP.GetParameter_r("TickStatus", ref obj, ref fehler);
-                    if (fehler >= 0)
+                    world2EViewPP.GetParameter_r("TickStatus", ref obj, ref status);
+                    if (status >= 0)
                     {
                         // Unboxing throws if obj is null or is not a boxed value of the enum's
                         // underlying type. The exception lands in the catch below like any other
@@ -525,8 +525,8 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                     //Tick ping number
                     //-----------------------------------------------------------
                     obj = null;
-                    world2EViewPP.GetParameter_r("TickPingNumber", ref obj, ref fehler);
-                    if (fehler >= 0)
+                    world2EViewPP.GetParameter_r("TickPingNumber", ref obj, ref status);
+                    if (status >= 0)
                     {
                         if (obj is Int32)
                         {
@@ -550,8 +550,8 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                     //Tick time number
                     //-----------------------------------------------------------
                     obj = null;
-                    world2EViewPP.GetParameter_r("TickTimeNumber", ref obj, ref fehler);
-                    if (fehler >= 0)
+                    world2EViewPP.GetParameter_r("TickTimeNumber", ref obj, ref status);
+                    if (status >= 0)
                     {
                         if (obj is Int32)
                         {
@@ -571,8 +571,8 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                     //Tick distance number
                     //-----------------------------------------------------------
                     obj = null;
-                    world2EViewPP.GetParameter_r("TickDistanceNumber", ref obj, ref fehler);
-                    if (fehler >= 0)
+                    world2EViewPP.GetParameter_r("TickDistanceNumber", ref obj, ref status);
+                    if (status >= 0)
                     {
                         if (obj is double)
                         {
@@ -595,8 +595,8 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                     //Time/Distance span
                     //-----------------------------------------------------------
                     obj = null;
-                    world2EViewPP.GetParameter_r("DistanceSpan", ref obj, ref fehler);
-                    if (fehler >= 0)
+                    world2EViewPP.GetParameter_r("DistanceSpan", ref obj, ref status);
+                    if (status >= 0)
                     {
                         if (obj is double)
                         {
@@ -617,8 +617,8 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
 
                     //Annotation text
                     obj = null;
-                    world2EViewPP.GetParameter_r("AnnotationText", ref obj, ref fehler);
-                    if (fehler >= 0)
+                    world2EViewPP.GetParameter_r("AnnotationText", ref obj, ref status);
+                    if (status >= 0)
                     {
                         if (obj is Int32)
                         {
@@ -754,15 +754,15 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                         ann += 0x000100;    //Int
                     }
 
-                    // Each write overwrites fehler and it is not read afterwards. Only an
+                    // Each write overwrites status and it is not read afterwards. Only an
                     // exception reaches the update error event.
-                    int fehler = -20;
-                    world2EViewPP.SetParameter_r("TickStatus", n, ref fehler);
-                    world2EViewPP.SetParameter_r("TickPingNumber", (Int32)numericUpDownTicksPing.Value, ref fehler);
-                    world2EViewPP.SetParameter_r("TickTimeNumber", (Int32)numericUpDownTicksTime.Value, ref fehler);
-                    world2EViewPP.SetParameter_r("TickDistanceNumber", (double)numericUpDownTicksDistance.Value, ref fehler);
-                    world2EViewPP.SetParameter_r("DistanceSpan", (double)numericUpDownDistance.Value, ref fehler);
-                    world2EViewPP.SetParameter_r("AnnotationText", ann, ref fehler);
+                    int status = -20;
+                    world2EViewPP.SetParameter_r("TickStatus", n, ref status);
+                    world2EViewPP.SetParameter_r("TickPingNumber", (Int32)numericUpDownTicksPing.Value, ref status);
+                    world2EViewPP.SetParameter_r("TickTimeNumber", (Int32)numericUpDownTicksTime.Value, ref status);
+                    world2EViewPP.SetParameter_r("TickDistanceNumber", (double)numericUpDownTicksDistance.Value, ref status);
+                    world2EViewPP.SetParameter_r("DistanceSpan", (double)numericUpDownDistance.Value, ref status);
+                    world2EViewPP.SetParameter_r("AnnotationText", ann, ref status);
 
                 }
                 #endregion

@@ -126,37 +126,37 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
             //
             resources.ApplyResources(this.checkRegionSurf, "checkRegionSurf");
             this.checkRegionSurf.Name = "checkRegionSurf";
-            this.checkRegionSurf.CheckedChanged += new System.EventHandler(this.checGrid_CheckedChanged);
+            this.checkRegionSurf.CheckedChanged += new System.EventHandler(this.checkGrid_CheckedChanged);
             //
             // checkSurfaceHorizontal
             //
             resources.ApplyResources(this.checkSurfaceHorizontal, "checkSurfaceHorizontal");
             this.checkSurfaceHorizontal.Name = "checkSurfaceHorizontal";
-            this.checkSurfaceHorizontal.CheckedChanged += new System.EventHandler(this.checGrid_CheckedChanged);
+            this.checkSurfaceHorizontal.CheckedChanged += new System.EventHandler(this.checkGrid_CheckedChanged);
             //
             // checkSurfValues
             //
             resources.ApplyResources(this.checkSurfValues, "checkSurfValues");
             this.checkSurfValues.Name = "checkSurfValues";
-            this.checkSurfValues.CheckedChanged += new System.EventHandler(this.checGrid_CheckedChanged);
+            this.checkSurfValues.CheckedChanged += new System.EventHandler(this.checkGrid_CheckedChanged);
             //
             // checkSurfGrid
             //
             resources.ApplyResources(this.checkSurfGrid, "checkSurfGrid");
             this.checkSurfGrid.Name = "checkSurfGrid";
-            this.checkSurfGrid.CheckedChanged += new System.EventHandler(this.checGrid_CheckedChanged);
+            this.checkSurfGrid.CheckedChanged += new System.EventHandler(this.checkGrid_CheckedChanged);
             //
             // checkBotValues
             //
             resources.ApplyResources(this.checkBotValues, "checkBotValues");
             this.checkBotValues.Name = "checkBotValues";
-            this.checkBotValues.CheckedChanged += new System.EventHandler(this.checGrid_CheckedChanged);
+            this.checkBotValues.CheckedChanged += new System.EventHandler(this.checkGrid_CheckedChanged);
             //
             // checkBottomGrid
             //
             resources.ApplyResources(this.checkBottomGrid, "checkBottomGrid");
             this.checkBottomGrid.Name = "checkBottomGrid";
-            this.checkBottomGrid.CheckedChanged += new System.EventHandler(this.checGrid_CheckedChanged);
+            this.checkBottomGrid.CheckedChanged += new System.EventHandler(this.checkGrid_CheckedChanged);
             //
             // buttonHelp
             //
@@ -197,13 +197,13 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
             //
             resources.ApplyResources(this.checkRegionBott, "checkRegionBott");
             this.checkRegionBott.Name = "checkRegionBott";
-            this.checkRegionBott.CheckedChanged += new System.EventHandler(this.checGrid_CheckedChanged);
+            this.checkRegionBott.CheckedChanged += new System.EventHandler(this.checkGrid_CheckedChanged);
             //
             // checkBottomHorizontal
             //
             resources.ApplyResources(this.checkBottomHorizontal, "checkBottomHorizontal");
             this.checkBottomHorizontal.Name = "checkBottomHorizontal";
-            this.checkBottomHorizontal.CheckedChanged += new System.EventHandler(this.checGrid_CheckedChanged);
+            this.checkBottomHorizontal.CheckedChanged += new System.EventHandler(this.checkGrid_CheckedChanged);
             //
             // groupBoxDisplayValues
             //
@@ -418,13 +418,13 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
         /// <summary>
         /// Shared by all eight grid checkboxes.
         /// </summary>
-        private void checGrid_CheckedChanged(object sender, EventArgs e)
+        private void checkGrid_CheckedChanged(object sender, EventArgs e)
         {
             buttonApply.Enabled = true;
         }
         #endregion
 
-        #region heler methods
+        #region helper methods
         /// <summary>
         /// Packs the eight checkboxes into one bit field: surface bits 1, 2 and 16; bottom bits
         /// 256, 512 and 4096; region bits 65536 (surface) and 1048576 (bottom). Example: surface
@@ -515,7 +515,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
             checkBotValues.Checked = ((setting & 4096u) != 0);
             checkRegionSurf.Checked = ((setting & 65536u) != 0);
             checkRegionBott.Checked =((setting & 1048576u) != 0);
-            // Setting the checkboxes above fires checGrid_CheckedChanged, which enables Apply, so
+            // Setting the checkboxes above fires checkGrid_CheckedChanged, which enables Apply, so
             // this reset must stay last.
             buttonApply.Enabled = false;
         }

@@ -1280,20 +1280,20 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
 
                         // The defaults here and in the two groups below apply when no button in a
                         // group is checked.
-                        string compexp = "Interpolation";
+                        string expansionType = "Interpolation";
                         if (radioButtonInterpolation.Checked)
-                            compexp = "Interpolation";
+                            expansionType = "Interpolation";
                         else if (radioButtonCopy.Checked)
-                            compexp = "Copy";
+                            expansionType = "Copy";
                         #endregion
                         #region Compression
                         // The 0 for Mean and 1 for Peak must match the enumCompressiontype values
                         // that Initialize compares against.
-                        int exptype = 0;
+                        int compressionType = 0;
                         if (radioButtonMean.Checked)
-                            exptype = 0;
+                            compressionType = 0;
                         else if (radioButtonPeak.Checked)
-                            exptype = 1;
+                            compressionType = 1;
                         #endregion
                         #region Scattertype
                         string scatt = "Sv";
@@ -1317,8 +1317,8 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                                 // skipped through the catch below.
                                 Lornevia.CommonAndInterfaces.Interop.Parameter2.IParameterProviderDN paramProvider = (o as Lornevia.CommonAndInterfaces.Interop.Parameter2.IParameterProviderDN);
                                 paramProvider.SetParameter_r("ScatterType", scatt, ref status);
-                                paramProvider.SetParameter_r("ExpansionType", compexp, ref status);
-                                paramProvider.SetParameter_r("CompressionType", exptype, ref status);
+                                paramProvider.SetParameter_r("ExpansionType", expansionType, ref status);
+                                paramProvider.SetParameter_r("CompressionType", compressionType, ref status);
                             }
                         }
                         else //MMI2 code
@@ -1332,14 +1332,14 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                             if (paramProvider!=null)
                             {
                                 paramProvider.SetParameter_r("ScatterType", scatt, ref status);
-                                paramProvider.SetParameter_r("ExpansionType", compexp, ref status);
-                                paramProvider.SetParameter_r("CompressionType", exptype, ref status);
+                                paramProvider.SetParameter_r("ExpansionType", expansionType, ref status);
+                                paramProvider.SetParameter_r("CompressionType", compressionType, ref status);
                             }
                             else if (dataLayerPP != null)
                             {
                                 dataLayerPP.SetParameter_r("ScatterType", scatt, ref status);
-                                dataLayerPP.SetParameter_r("ExpansionType", compexp, ref status);
-                                dataLayerPP.SetParameter_r("CompressionType", exptype, ref status);
+                                dataLayerPP.SetParameter_r("ExpansionType", expansionType, ref status);
+                                dataLayerPP.SetParameter_r("CompressionType", compressionType, ref status);
                             }
                         }
                     }

@@ -48,7 +48,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
         private GlacialComponents.Controls.GlacialList glacialList1;
 		private System.Windows.Forms.GroupBox groupBox1;
 		private System.Windows.Forms.Label label1;
-		private System.Windows.Forms.Label labelTatalsA;
+		private System.Windows.Forms.Label labelTotalsA;
 		private System.Windows.Forms.Label labelAssignedsA;
 		private System.Windows.Forms.Label label3;
 		private System.Windows.Forms.Label labelAssignedsARel;
@@ -297,7 +297,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
             this.labelAssignedsARel = new System.Windows.Forms.Label();
             this.labelAssignedsA = new System.Windows.Forms.Label();
             this.label3 = new System.Windows.Forms.Label();
-            this.labelTatalsA = new System.Windows.Forms.Label();
+            this.labelTotalsA = new System.Windows.Forms.Label();
             this.label1 = new System.Windows.Forms.Label();
             this.groupBox1.SuspendLayout();
             this.SuspendLayout();
@@ -406,7 +406,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
             this.groupBox1.Controls.Add(this.labelAssignedsARel);
             this.groupBox1.Controls.Add(this.labelAssignedsA);
             this.groupBox1.Controls.Add(this.label3);
-            this.groupBox1.Controls.Add(this.labelTatalsA);
+            this.groupBox1.Controls.Add(this.labelTotalsA);
             this.groupBox1.Controls.Add(this.label1);
             this.groupBox1.Name = "groupBox1";
             this.groupBox1.TabStop = false;
@@ -439,11 +439,11 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
             resources.ApplyResources(this.label3, "label3");
             this.label3.Name = "label3";
             // 
-            // labelTatalsA
+            // labelTotalsA
             // 
-            this.labelTatalsA.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
-            resources.ApplyResources(this.labelTatalsA, "labelTatalsA");
-            this.labelTatalsA.Name = "labelTatalsA";
+            this.labelTotalsA.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
+            resources.ApplyResources(this.labelTotalsA, "labelTotalsA");
+            this.labelTotalsA.Name = "labelTotalsA";
             // 
             // label1
             // 
@@ -769,7 +769,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                 // totalSa must be set before GetAssignmentData below, because the relValue setter
                 // converts percentages to absolute sA using owner.totalSa.
                 totalSa = result;
-                labelTatalsA.Text = totalSa.ToString("f0");
+                labelTotalsA.Text = totalSa.ToString("f0");
 
                 double start = 0, stop = 0;
                 object objStart = null, objStop = null;

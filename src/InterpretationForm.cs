@@ -39,7 +39,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms {
       private CommonAndInterfaces.Interop.MmiManagement.IFormOwner2 owner;
       private System.Windows.Forms.GroupBox groupBox1;
       private System.Windows.Forms.Label label1;
-      private System.Windows.Forms.Label labelTatalsA;
+      private System.Windows.Forms.Label labelTotalsA;
       private System.Windows.Forms.Label labelAssignedsA;
       private System.Windows.Forms.Label label3;
       private System.Windows.Forms.Label labelAssignedsARel;
@@ -83,9 +83,9 @@ namespace Lornevia.EchoSounderViews.SounderViewForms {
       private void InitializeComponent() {
          System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(InterpretationForm));
          GlacialComponents.Controls.GLColumn glColumn1 = new GlacialComponents.Controls.GLColumn();
-         GlacialComponents.Controls.GLColumn glColumn1x = new GlacialComponents.Controls.GLColumn();
          GlacialComponents.Controls.GLColumn glColumn2 = new GlacialComponents.Controls.GLColumn();
          GlacialComponents.Controls.GLColumn glColumn3 = new GlacialComponents.Controls.GLColumn();
+         GlacialComponents.Controls.GLColumn glColumn4 = new GlacialComponents.Controls.GLColumn();
          glacialList1 = new GlacialComponents.Controls.GlacialList();
          groupBox1 = new System.Windows.Forms.GroupBox();
          labelBubbleCorrection = new System.Windows.Forms.Label();
@@ -93,7 +93,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms {
          labelAssignedsARel = new System.Windows.Forms.Label();
          labelAssignedsA = new System.Windows.Forms.Label();
          label3 = new System.Windows.Forms.Label();
-         labelTatalsA = new System.Windows.Forms.Label();
+         labelTotalsA = new System.Windows.Forms.Label();
          label1 = new System.Windows.Forms.Label();
          label2 = new System.Windows.Forms.Label();
          contextMenu1 = new System.Windows.Forms.ContextMenu();
@@ -137,38 +137,38 @@ namespace Lornevia.EchoSounderViews.SounderViewForms {
          glColumn1.Text = "Species";
          glColumn1.TextAlignment = System.Drawing.ContentAlignment.MiddleLeft;
          glColumn1.Width = 100;
-         glColumn1x.ActiveControlItems = (System.Collections.ArrayList)(System.Collections.ArrayList)resources.GetObject("glColumn2.ActiveControlItems");
-         glColumn1x.CheckBoxes = false;
-         glColumn1x.ImageIndex = -1;
-         glColumn1x.LastSortState = GlacialComponents.Controls.ColumnSortState.Descending;
-         glColumn1x.Name = "Column1x";
-         glColumn1x.Parent = this.glacialList1;
-         glColumn1x.Text = "Purpose";
-         glColumn1x.TextAlignment = System.Drawing.ContentAlignment.MiddleLeft;
-         glColumn1x.Width = 50;
-         glColumn2.ActiveControlItems = (System.Collections.ArrayList)(System.Collections.ArrayList)resources.GetObject("glColumn3.ActiveControlItems");
+         glColumn2.ActiveControlItems = (System.Collections.ArrayList)(System.Collections.ArrayList)resources.GetObject("glColumn2.ActiveControlItems");
          glColumn2.CheckBoxes = false;
          glColumn2.ImageIndex = -1;
          glColumn2.LastSortState = GlacialComponents.Controls.ColumnSortState.Descending;
-         glColumn2.Name = "Column2";
+         glColumn2.Name = "Column1x";
          glColumn2.Parent = this.glacialList1;
-         glColumn2.Text = "sA Assignment";
+         glColumn2.Text = "Purpose";
          glColumn2.TextAlignment = System.Drawing.ContentAlignment.MiddleLeft;
-         glColumn2.Width = 240;
-         glColumn3.ActiveControlItems = (System.Collections.ArrayList)(System.Collections.ArrayList)resources.GetObject("glColumn4.ActiveControlItems");
+         glColumn2.Width = 50;
+         glColumn3.ActiveControlItems = (System.Collections.ArrayList)(System.Collections.ArrayList)resources.GetObject("glColumn3.ActiveControlItems");
          glColumn3.CheckBoxes = false;
          glColumn3.ImageIndex = -1;
          glColumn3.LastSortState = GlacialComponents.Controls.ColumnSortState.Descending;
-         glColumn3.Name = "Column3";
+         glColumn3.Name = "Column2";
          glColumn3.Parent = this.glacialList1;
-         glColumn3.Text = "Abs";
+         glColumn3.Text = "sA Assignment";
          glColumn3.TextAlignment = System.Drawing.ContentAlignment.MiddleLeft;
-         glColumn3.Width = 82;
+         glColumn3.Width = 240;
+         glColumn4.ActiveControlItems = (System.Collections.ArrayList)(System.Collections.ArrayList)resources.GetObject("glColumn4.ActiveControlItems");
+         glColumn4.CheckBoxes = false;
+         glColumn4.ImageIndex = -1;
+         glColumn4.LastSortState = GlacialComponents.Controls.ColumnSortState.Descending;
+         glColumn4.Name = "Column3";
+         glColumn4.Parent = this.glacialList1;
+         glColumn4.Text = "Abs";
+         glColumn4.TextAlignment = System.Drawing.ContentAlignment.MiddleLeft;
+         glColumn4.Width = 82;
          this.glacialList1.Columns.AddRange(new GlacialComponents.Controls.GLColumn[] {
             glColumn1,
-            glColumn1x,
             glColumn2,
-            glColumn3});
+            glColumn3,
+            glColumn4});
          this.glacialList1.FocusedItem = null;
          this.glacialList1.FullRowSelect = true;
          this.glacialList1.GridColor = System.Drawing.Color.Gray;
@@ -206,7 +206,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms {
          this.groupBox1.Controls.Add(this.labelAssignedsARel);
          this.groupBox1.Controls.Add(this.labelAssignedsA);
          this.groupBox1.Controls.Add(this.label3);
-         this.groupBox1.Controls.Add(this.labelTatalsA);
+         this.groupBox1.Controls.Add(this.labelTotalsA);
          this.groupBox1.Controls.Add(this.label1);
          this.groupBox1.Name = "groupBox1";
          this.groupBox1.TabStop = false;
@@ -239,11 +239,11 @@ namespace Lornevia.EchoSounderViews.SounderViewForms {
          resources.ApplyResources(this.label3, "label3");
          this.label3.Name = "label3";
          // 
-         // labelTatalsA
+         // labelTotalsA
          // 
-         this.labelTatalsA.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
-         resources.ApplyResources(this.labelTatalsA, "labelTatalsA");
-         this.labelTatalsA.Name = "labelTatalsA";
+         this.labelTotalsA.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
+         resources.ApplyResources(this.labelTotalsA, "labelTotalsA");
+         this.labelTotalsA.Name = "labelTotalsA";
          // 
          // label1
          // 
@@ -613,7 +613,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms {
             double sa = 0;
             currentRegion.GetSaValue(ref sa, 0, 0, (uint)CommonAndInterfaces.Interop.EK60.RegionChannelDataType.RVAL_SA_VALUE);
             totalSa = sa;
-            labelTatalsA.Text = totalSa.ToString("f0");
+            labelTotalsA.Text = totalSa.ToString("f0");
             double[] dbls = new double[] { 0, 0 };
             object[] objs = new object[] { null, null };
             if (horizontalAxisEnum != CommonAndInterfaces.Interop.EKDefinitions.enumViewAxis.AXIS_DATETIME) {

@@ -74,7 +74,7 @@ public class InterpretationTests
 
     static string[] Summary(Control view)
     {
-        return new[] { "labelTatalsA", "labelAssignedsA", "labelAssignedsARel", "labelBubbleCorrection" }.Select(n => Find<Label>(view, n).Text).ToArray();
+        return new[] { "labelTotalsA", "labelAssignedsA", "labelAssignedsARel", "labelBubbleCorrection" }.Select(n => Find<Label>(view, n).Text).ToArray();
     }
 
     static void MoveSlider(Control view, int row, int percent)
