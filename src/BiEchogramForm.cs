@@ -503,21 +503,21 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                             // as no ticks.
                             case 0:
                                 break;
-                            case enumTickstype.enumTickstype_NOTICKS:
+                            case enumTickstype.ENUM_TICKS_SET_TO_NONE:
                                 radioButtonTicksNone.Checked = true;
                                 break;
-                            case enumTickstype.enumTickstype_PINGTICK:
+                            case enumTickstype.ENUM_TICKS_SET_TO_PING:
                                 radioButtonTicksPing.Checked = true;              
                                 break;
-                            case enumTickstype.enumTickstype_TIMETICK:
+                            case enumTickstype.ENUM_TICKS_SET_TO_TIME:
                                 radioButtonTicksTime.Checked = true;
                                 break;
-                            case enumTickstype.enumTickstype_DISTANCETICK:
+                            case enumTickstype.ENUM_TICKS_SET_TO_DISTANCE:
                                 radioButtonTicksDistance.Checked = true;
                                 break;
                             default:
                                 radioButtonTicksNone.Checked = true;
-                                initTickstype = enumTickstype.enumTickstype_NOTICKS;
+                                initTickstype = enumTickstype.ENUM_TICKS_SET_TO_NONE;
                                 break;
                         }
                     }
@@ -822,7 +822,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
           }
           // Runs both when this button becomes checked and when it becomes unchecked. The Enabled
           // changes are guarded, but currentTickstype is set in both cases.
-          currentTickstype = enumTickstype.enumTickstype_NOTICKS;
+          currentTickstype = enumTickstype.ENUM_TICKS_SET_TO_NONE;
 
           //Enable save bottom
           buttonApply.Enabled = true;
@@ -839,7 +839,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
             numericUpDownTicksDistance.Enabled = false;
           }
           // Same as the other tick handlers: currentTickstype is set on both check and uncheck.
-          currentTickstype = enumTickstype.enumTickstype_PINGTICK;
+          currentTickstype = enumTickstype.ENUM_TICKS_SET_TO_PING;
 
           //Enable save bottom
           buttonApply.Enabled = true;
@@ -855,7 +855,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
             numericUpDownTicksTime.Enabled = true;
             numericUpDownTicksDistance.Enabled = false;
           }
-          currentTickstype = enumTickstype.enumTickstype_TIMETICK;
+          currentTickstype = enumTickstype.ENUM_TICKS_SET_TO_TIME;
 
           //Enable save bottom
           buttonApply.Enabled = true;
@@ -871,7 +871,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
             numericUpDownTicksTime.Enabled = false;
             numericUpDownTicksDistance.Enabled = true;
           }
-          currentTickstype = enumTickstype.enumTickstype_DISTANCETICK;
+          currentTickstype = enumTickstype.ENUM_TICKS_SET_TO_DISTANCE;
 
           //Enable save bottom
           buttonApply.Enabled = true;

@@ -588,8 +588,8 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
 
         public void CurrentChannelChanged(object sender, ParameterProxy.ValueChangeEventArgs args)
         {
-            // Notifications of type LastChange are ignored by all three handlers.
-            if (args.changeType == ParameterProxy.ChangeType.LastChange)
+            // Notifications of type INITIAL_CHANGE are ignored by all three handlers.
+            if (args.changeType == ParameterProxy.ChangeType.INITIAL_CHANGE)
                 return;
 
             channelID = args.parameterValue.ToString();
@@ -603,7 +603,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
 
         public void HorizontalAxisChanged(object sender, ParameterProxy.ValueChangeEventArgs args)
         {
-            if (args.changeType == ParameterProxy.ChangeType.LastChange)
+            if (args.changeType == ParameterProxy.ChangeType.INITIAL_CHANGE)
                 return;
 
             // int.Parse throws if the parameter value is not a number.
@@ -612,7 +612,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
 
         public void RegionListChanged(object sender, ParameterProxy.AttributeChangeEventArgs args)
         {
-            if (args.changeType == ParameterProxy.ChangeType.LastChange)
+            if (args.changeType == ParameterProxy.ChangeType.INITIAL_CHANGE)
                 return;
 
             if (args.attributeName == "RegionChange")

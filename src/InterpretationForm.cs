@@ -616,8 +616,8 @@ namespace Lornevia.EchoSounderViews.SounderViewForms {
             labelTotalsA.Text = totalSa.ToString("f0");
             double[] dbls = new double[] { 0, 0 };
             object[] objs = new object[] { null, null };
-            if (horizontalAxisEnum != CommonAndInterfaces.Interop.EKDefinitions.enumViewAxis.AXIS_DATETIME) {
-               currentRegion.GetExtension((uint)CommonAndInterfaces.Interop.EKDefinitions.enumViewAxis.AXIS_DATETIME, ref objs[0], ref objs[1], ref dbls[0], ref dbls[1]);
+            if (horizontalAxisEnum != CommonAndInterfaces.Interop.EKDefinitions.enumViewAxis.VA_TIME) {
+               currentRegion.GetExtension((uint)CommonAndInterfaces.Interop.EKDefinitions.enumViewAxis.VA_TIME, ref objs[0], ref objs[1], ref dbls[0], ref dbls[1]);
                long startTime = Convert.ToInt64(objs[0]);
                // FromFileTime counts 100 ns ticks, so the stored value is scaled by 10000 from
                // milliseconds.
@@ -629,7 +629,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms {
             string minS = "";
             string maxS = "";
             switch (horizontalAxisEnum) {
-               case CommonAndInterfaces.Interop.EKDefinitions.enumViewAxis.AXIS_DATETIME:
+               case CommonAndInterfaces.Interop.EKDefinitions.enumViewAxis.VA_TIME:
                   if (objs[0] != null) {
                      long time = Convert.ToInt64(objs[0]);
                      DateTime dt = DateTime.FromFileTime(time * 10000);
@@ -642,8 +642,8 @@ namespace Lornevia.EchoSounderViews.SounderViewForms {
                      maxS = dt.ToLongDateString();
                   }
                   break;
-               case CommonAndInterfaces.Interop.EKDefinitions.enumViewAxis.AXIS_PING:
-               case CommonAndInterfaces.Interop.EKDefinitions.enumViewAxis.AXIS_PING_TRUE:
+               case CommonAndInterfaces.Interop.EKDefinitions.enumViewAxis.VA_PING:
+               case CommonAndInterfaces.Interop.EKDefinitions.enumViewAxis.VA_PING_INDEX:
                   if (objs[0] != null) {
                      // The unbox only works if the extension returns a boxed uint. D4 pads to four
                      // digits, so 7 becomes Ping0007.
@@ -653,7 +653,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms {
                      maxS = "Ping" + ((uint)objs[1]).ToString("D4");
                   }
                   break;
-               case CommonAndInterfaces.Interop.EKDefinitions.enumViewAxis.AXIS_NM:
+               case CommonAndInterfaces.Interop.EKDefinitions.enumViewAxis.VA_DISTANCE:
                   if (objs[0] != null) {
                      // The unbox only works if the extension returns a boxed double.
                      double val = (double)objs[0];

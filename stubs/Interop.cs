@@ -236,11 +236,7 @@ namespace Lornevia.CommonAndInterfaces.Interop.EKDefinitions
         ENUM_TICKS_SET_TO_NONE = 1,
         ENUM_TICKS_SET_TO_PING = 2,
         ENUM_TICKS_SET_TO_TIME = 3,
-        ENUM_TICKS_SET_TO_DISTANCE = 4,
-        enumTickstype_NOTICKS = ENUM_TICKS_SET_TO_NONE,
-        enumTickstype_PINGTICK = ENUM_TICKS_SET_TO_PING,
-        enumTickstype_TIMETICK = ENUM_TICKS_SET_TO_TIME,
-        enumTickstype_DISTANCETICK = ENUM_TICKS_SET_TO_DISTANCE
+        ENUM_TICKS_SET_TO_DISTANCE = 4
     }
 
     public enum enumEchogramType
@@ -261,11 +257,7 @@ namespace Lornevia.CommonAndInterfaces.Interop.EKDefinitions
         VA_TIME = 0,
         VA_PING = 1,
         VA_PING_INDEX = 2,
-        VA_DISTANCE = 3,
-        AXIS_DATETIME = VA_TIME,
-        AXIS_PING = VA_PING,
-        AXIS_PING_TRUE = VA_PING_INDEX,
-        AXIS_NM = VA_DISTANCE
+        VA_DISTANCE = 3
     }
 }
 

@@ -12,7 +12,6 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
         {
             /// <summary>The current value, delivered when subscribing or polling.</summary>
             INITIAL_CHANGE,
-            LastChange = INITIAL_CHANGE,
             /// <summary>A change made on the server after that.</summary>
             CHANGE
         }
