@@ -582,7 +582,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                             decimal p3 = Convert.ToDecimal((double)obj);
                             if (p3 >= numericUpDownTicksDistance.Minimum && p3 <= numericUpDownTicksDistance.Maximum)
                             {
-                                numericUpDownTicksDistance.Value = Convert.ToDecimal(p3);
+                                numericUpDownTicksDistance.Value = p3;
                             }
                             else
                             {
@@ -605,7 +605,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                             // A stored value outside that range falls back to 5.
                             if (p3 >= numericUpDownDistance.Minimum && p3 <= numericUpDownDistance.Maximum)
                             {
-                                numericUpDownDistance.Value = Convert.ToDecimal(p3);
+                                numericUpDownDistance.Value = p3;
                             }
                             else
                             {
@@ -626,8 +626,8 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                             // which reaches the catch. Bit 0 drives the text box and bit 8 drives
                             // the line box, so 0x101 (257) checks both.
                             UInt32 annotation = Convert.ToUInt32(obj);
-                            checkAnnotText.Checked = (annotation & 0x00000001) > 0 ? true : false;
-                            checkAnnotLine.Checked = (annotation & 0x00000100) > 0 ? true : false;
+                            checkAnnotText.Checked = (annotation & 0x00000001) > 0;
+                            checkAnnotLine.Checked = (annotation & 0x00000100) > 0;
                         }
                     }
                 }

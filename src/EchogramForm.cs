@@ -652,7 +652,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                                 // example, a stored 0x0032 keeps 0x0030 here and gives 2 as the
                                 // reference value.
                                 echogramType = (int)pa & 0xFFF0;
-                                int surfaceOrBottomRef = (int)((int)pa & 0xF);
+                                int surfaceOrBottomRef = (int)pa & 0xF;
                                 initEchogramType = (Lornevia.CommonAndInterfaces.Interop.EKDefinitions.enumEchogramType)surfaceOrBottomRef;
                                 // A low-nibble value other than surface or bottom falls back to
                                 // surface, and initEchogramType is corrected to match.
@@ -858,7 +858,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                                 Decimal theValue = System.Convert.ToDecimal((double)pa);
                                 if (theValue >= numericUpDownTicksDistance.Minimum && theValue <= numericUpDownTicksDistance.Maximum)
                                 {
-                                    numericUpDownTicksDistance.Value = System.Convert.ToDecimal(theValue);
+                                    numericUpDownTicksDistance.Value = theValue;
                                 }
                                 else
                                 {
@@ -917,8 +917,8 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                             // Apply. A negative stored value makes Convert.ToUInt32 throw into the
                             // outer catch.
                             UInt32 bitmapvalue = Convert.ToUInt32(pa);
-                            checkAnnotText.Checked = ((bitmapvalue & 0x01)==0)?false:true;
-                            checkAnnotLine.Checked = ((bitmapvalue & 0x0100) == 0) ? false : true;
+                            checkAnnotText.Checked = (bitmapvalue & 0x01) != 0;
+                            checkAnnotLine.Checked = (bitmapvalue & 0x0100) != 0;
                         }
                     }
                     else

@@ -679,7 +679,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
             {
                 if (info.relValue != 0)
                 {
-                    values[0, validItems] = (float)info.SpeciesID;
+                    values[0, validItems] = info.SpeciesID;
                     values[1, validItems] = info.relValue;
                     validItems += 1;
                 }
@@ -696,7 +696,6 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
             float[,] values = null;
             try
             {
-                object dummy = currentRegion.SpeciesAssignment;
                 values = currentRegion.SpeciesAssignment as float[,];
             }
             catch (Exception)
@@ -1068,8 +1067,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                         IntPtr hParent2 = GetParent(hParent);
                         if (hParent2 != System.IntPtr.Zero)
                         {
-                            Rectangle sRect = new Rectangle(0, 0, 0, 0);
-                            sRect = Win32Util.GetWindowRect(hParent2);
+                            Rectangle sRect = Win32Util.GetWindowRect(hParent2);
                             // A height of 24 pixels or less is treated as a collapsed window.
                             if (sRect.Height <= 24)
                                 return; // Do  not store  closed state

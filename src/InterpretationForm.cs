@@ -128,7 +128,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms {
          resources.ApplyResources(this.glacialList1, "glacialList1");
          this.glacialList1.AutoHeight = false;
          this.glacialList1.BackColor = System.Drawing.SystemColors.ControlLightLight;
-         glColumn1.ActiveControlItems = (System.Collections.ArrayList)(System.Collections.ArrayList)resources.GetObject("glColumn1.ActiveControlItems");
+         glColumn1.ActiveControlItems = (System.Collections.ArrayList)resources.GetObject("glColumn1.ActiveControlItems");
          glColumn1.CheckBoxes = false;
          glColumn1.ImageIndex = -1;
          glColumn1.LastSortState = GlacialComponents.Controls.ColumnSortState.Descending;
@@ -137,7 +137,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms {
          glColumn1.Text = "Species";
          glColumn1.TextAlignment = System.Drawing.ContentAlignment.MiddleLeft;
          glColumn1.Width = 100;
-         glColumn2.ActiveControlItems = (System.Collections.ArrayList)(System.Collections.ArrayList)resources.GetObject("glColumn2.ActiveControlItems");
+         glColumn2.ActiveControlItems = (System.Collections.ArrayList)resources.GetObject("glColumn2.ActiveControlItems");
          glColumn2.CheckBoxes = false;
          glColumn2.ImageIndex = -1;
          glColumn2.LastSortState = GlacialComponents.Controls.ColumnSortState.Descending;
@@ -146,7 +146,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms {
          glColumn2.Text = "Purpose";
          glColumn2.TextAlignment = System.Drawing.ContentAlignment.MiddleLeft;
          glColumn2.Width = 50;
-         glColumn3.ActiveControlItems = (System.Collections.ArrayList)(System.Collections.ArrayList)resources.GetObject("glColumn3.ActiveControlItems");
+         glColumn3.ActiveControlItems = (System.Collections.ArrayList)resources.GetObject("glColumn3.ActiveControlItems");
          glColumn3.CheckBoxes = false;
          glColumn3.ImageIndex = -1;
          glColumn3.LastSortState = GlacialComponents.Controls.ColumnSortState.Descending;
@@ -155,7 +155,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms {
          glColumn3.Text = "sA Assignment";
          glColumn3.TextAlignment = System.Drawing.ContentAlignment.MiddleLeft;
          glColumn3.Width = 240;
-         glColumn4.ActiveControlItems = (System.Collections.ArrayList)(System.Collections.ArrayList)resources.GetObject("glColumn4.ActiveControlItems");
+         glColumn4.ActiveControlItems = (System.Collections.ArrayList)resources.GetObject("glColumn4.ActiveControlItems");
          glColumn4.CheckBoxes = false;
          glColumn4.ImageIndex = -1;
          glColumn4.LastSortState = GlacialComponents.Controls.ColumnSortState.Descending;
@@ -543,7 +543,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms {
          int i = 0;
          foreach (SpeciesAssignmentInfo s in speciesAssignments) {
             if (s.relValue != 0) {
-               assData[0, i] = (float)s.SpeciesID;
+               assData[0, i] = s.SpeciesID;
                assData[1, i] = s.relValue;
                i++;
             }
@@ -560,7 +560,6 @@ namespace Lornevia.EchoSounderViews.SounderViewForms {
          }
          float[,] assData = null;
          try {
-            object assO = currentRegion.SpeciesAssignment;
             // Gives null when the region returns something other than float[,]. Read failures are
             // ignored, so nothing is restored.
             assData = currentRegion.SpeciesAssignment as float[,];
