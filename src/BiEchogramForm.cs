@@ -501,7 +501,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                             // A status of 0 leaves every tick radio button unchecked and
                             // initTickstype at 0. Any other unlisted value is shown and recorded
                             // as no ticks.
-                            case 0:
+                            case enumTickstype.ENUM_TICKS_NOT_SET:
                                 break;
                             case enumTickstype.ENUM_TICKS_SET_TO_NONE:
                                 radioButtonTicksNone.Checked = true;
@@ -719,7 +719,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                 #region world2EViewPP
                 if (world2EViewPP != null)
                 {
-                    // Written as plain int codes 1 to 4, not as enumTickstype. The value stays 0
+                    // Written as an int, not as an enumTickstype. The value stays 0
                     // when no radio button is checked, which happens after Initialize read a tick
                     // status of 0.
                     int n = 0;    //int
@@ -727,19 +727,19 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                     // Tick status
                     if (radioButtonTicksNone.Checked == true)
                     {
-                        n = 1;
+                        n = (int)enumTickstype.ENUM_TICKS_SET_TO_NONE;
                     }
                     else if (radioButtonTicksPing.Checked == true)
                     {
-                        n = 2;
+                        n = (int)enumTickstype.ENUM_TICKS_SET_TO_PING;
                     }
                     else if (radioButtonTicksTime.Checked == true)
                     {
-                        n = 3;
+                        n = (int)enumTickstype.ENUM_TICKS_SET_TO_TIME;
                     }
                     else if (radioButtonTicksDistance.Checked == true)
                     {
-                        n = 4;
+                        n = (int)enumTickstype.ENUM_TICKS_SET_TO_DISTANCE;
                     }
 
                     // Same bit layout as the load in Initialize: text adds 0x1 and line adds

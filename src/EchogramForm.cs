@@ -1109,16 +1109,13 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                         // that case nothing is sent.
                         if (radioButtonBottomLineOff.Enabled)
                         {
-                            // These integers are what gets sent for Off, On and White. They must
-                            // stay consistent with how Initialize maps the stored enumBottomLine
-                            // values.
                             int value = 0;
                             if (radioButtonBottomLineOff.Checked)
-                                value = 0;
+                                value = (int)Lornevia.CommonAndInterfaces.Interop.EKDefinitions.enumBottomLine.ENUMBOTTOMLINEOFF;
                             else if (radioButtonBottomLineOn.Checked)
-                                value = 1;
+                                value = (int)Lornevia.CommonAndInterfaces.Interop.EKDefinitions.enumBottomLine.ENUMBOTTOMLINEON;
                             else if (radioButtonBottomLineWhite.Checked)
-                                value = 2;
+                                value = (int)Lornevia.CommonAndInterfaces.Interop.EKDefinitions.enumBottomLine.ENUMBOTTOMLINEWHITE;
                             baseView.SendMessage(32982, 0, value);
                         }
                         #endregion
@@ -1157,11 +1154,11 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                     {
                         int value = 0;
                         if (radioButtonBottomLineOff.Checked)
-                            value = 0;
+                            value = (int)Lornevia.CommonAndInterfaces.Interop.EKDefinitions.enumBottomLine.ENUMBOTTOMLINEOFF;
                         else if (radioButtonBottomLineOn.Checked)
-                            value = 1;
+                            value = (int)Lornevia.CommonAndInterfaces.Interop.EKDefinitions.enumBottomLine.ENUMBOTTOMLINEON;
                         else if (radioButtonBottomLineWhite.Checked)
-                            value = 2;
+                            value = (int)Lornevia.CommonAndInterfaces.Interop.EKDefinitions.enumBottomLine.ENUMBOTTOMLINEWHITE;
                         if (world2EViewPP != null)
                             world2EViewPP.SetParameter_r("BottomLine", value, ref status);
                     }
@@ -1287,13 +1284,11 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                             expansionType = "Copy";
                         #endregion
                         #region Compression
-                        // The 0 for Mean and 1 for Peak must match the enumCompressiontype values
-                        // that Initialize compares against.
                         int compressionType = 0;
                         if (radioButtonMean.Checked)
-                            compressionType = 0;
+                            compressionType = (int)Lornevia.CommonAndInterfaces.Interop.EKDefinitions.enumCompressiontype.ENUM_EXPANSION_MEAN;
                         else if (radioButtonPeak.Checked)
-                            compressionType = 1;
+                            compressionType = (int)Lornevia.CommonAndInterfaces.Interop.EKDefinitions.enumCompressiontype.ENUM_EXPANSION_PEAK;
                         #endregion
                         #region Scattertype
                         string scatt = "Sv";

@@ -19,6 +19,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
 	using Lornevia.CommonAndInterfaces.Interop.RegionManagement;
 	using Lornevia.CommonAndInterfaces.Interop.ScreenManagement;
 	using Lornevia.CommonAndInterfaces.Interop.EKDefinitions;
+	using Lornevia.CommonAndInterfaces.Interop.EK60;
 	using Lornevia.CommonAndInterfaces.Interop;
 	using Lornevia.CommonAndInterfaces.Interop.MmiManagement;
 	using System.Text;
@@ -728,7 +729,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
             uint assignType = 0;
             try
             {
-                assignType = (uint)(int)currentRegion.GetChannelData(75, null);
+                assignType = (uint)(int)currentRegion.GetChannelData((uint)RegionChannelDataType.RVAL_INTERP_FLAGS, null);
                 // When the lowest bit of the returned value is clear, the split just loaded is
                 // written straight back to the region.
                 if ((assignType & 1) == 0)
@@ -764,7 +765,7 @@ namespace Lornevia.EchoSounderViews.SounderViewForms
                 RegionType regionType = currentRegion.RegionType;
 
                 double result = 0.0;
-                currentRegion.GetSaValue(ref result, 0, 0, 0x00000010);
+                currentRegion.GetSaValue(ref result, 0, 0, (uint)RegionChannelDataType.RVAL_SA_VALUE);
                 // totalSa must be set before GetAssignmentData below, because the relValue setter
                 // converts percentages to absolute sA using owner.totalSa.
                 totalSa = result;
